@@ -321,6 +321,7 @@ namespace SginService
                         result = HandleJXTest();
                         break;
                     case "server/getsignalljson":
+                        result = GetSignAllJson(jsonDateModel);
                         break;
                     default:
                         result.bResult = false;
@@ -409,8 +410,8 @@ namespace SginService
                         {
                             reader = "文件保存成功！";
                             //解压文件
-                            string path = AppDomain.CurrentDomain.BaseDirectory + "file";
-                            ZipDeCompress(path + "\\" + jsonDateModel.filename, path + "\\");
+                            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file");
+                            ZipDeCompress(Path.Combine(path, jsonDateModel.filename), path);
                         }
 
 
@@ -420,6 +421,7 @@ namespace SginService
                         StreamReader sr = new StreamReader(smRecv);
                         reader = sr.ReadToEnd();
                     }
+                    res.Close();
                     //发送请求 结束
 
 
@@ -440,6 +442,7 @@ namespace SginService
 
                         logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                         logStr += ("01.异常 远程服务返回详情：" + resStream.ReadToEnd() + "\r\n");
+                        res.Close();
                         SaveLog(logStr);
                     }
                     else
@@ -469,6 +472,51 @@ namespace SginService
                 return result;
             }
 
+        }
+
+        /// <summary>
+        /// 只生成签名、不发送请求的方法，返回 res_model
+        /// </summary>
+        /// <param name="jsonDateModel"></param>
+        /// <returns></returns>
+        public static Result GetSignAllJson(JsonDateModel jsonDateModel)
+        {
+            Result result = new Result();
+            string logStr;
+            try
+            {
+                APIGATEWAY_SDK.Signer signer = new APIGATEWAY_SDK.Signer();
+                signer.Key = jsonDateModel.Key;
+                signer.Secret = jsonDateModel.Secret;
+                logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
+                logStr += ("1.进入方法（只取签名）！\r\n");
+                SaveLog(logStr);
+
+                HttpRequest request = new HttpRequest("POST", new Uri(jsonDateModel.Url));
+                request.headers.Add("x-stage", "RELEASE");
+                request.headers.Add("x-hw-id", signer.Key);
+                request.body = jsonDateModel.Body;
+                HttpWebRequest httpRequest = signer.Sign(request);
+
+                res_model model = new res_model();
+                model.auth = httpRequest.Headers["Authorization"];
+                model.time = httpRequest.Headers["X-Sdk-Date"];
+                logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
+                logStr += ("2.生成签名 auth=" + model.auth + " time=" + model.time + "\r\n");
+                SaveLog(logStr);
+                result.oResult = model;
+                result.bResult = true;
+                return result;
+            }
+            catch (Exception ex)
+            {
+                result.bResult = false;
+                result.errMsg = ex.Message;
+                logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
+                logStr += ("01.异常 详情：" + ex.Message + "\r\n");
+                SaveLog(logStr);
+                return result;
+            }
         }
 
         /// <summary>
@@ -563,8 +611,8 @@ namespace SginService
                         {
                             reader = "文件保存成功！";
                             //解压文件
-                            string path = AppDomain.CurrentDomain.BaseDirectory + "file";
-                            ZipDeCompress(path + "\\" + jsonDateModel.filename, path + "\\");
+                            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file");
+                            ZipDeCompress(Path.Combine(path, jsonDateModel.filename), path);
                        }
 
 
@@ -574,6 +622,7 @@ namespace SginService
                         StreamReader sr = new StreamReader(smRecv);
                          reader = sr.ReadToEnd();
                     }
+                    res.Close();
                     //发送请求 结束
 
                     logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
@@ -592,6 +641,7 @@ namespace SginService
                         StreamReader resStream = new StreamReader(res.GetResponseStream());
                         logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                         logStr += ("01.异常 远程服务返回详情：" + resStream.ReadToEnd() + "\r\n");
+                        res.Close();
                         SaveLog(logStr);
                     }
                     else
@@ -722,8 +772,8 @@ namespace SginService
                         {
                             reader = "文件保存成功！";
                             //解压文件
-                            string path = AppDomain.CurrentDomain.BaseDirectory + "file";
-                            ZipDeCompress(path + "\\" + jsonDateModel.filename, path + "\\");
+                            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file");
+                            ZipDeCompress(Path.Combine(path, jsonDateModel.filename), path);
                         }
 
 
@@ -733,6 +783,7 @@ namespace SginService
                         StreamReader sr = new StreamReader(smRecv);
                         reader = sr.ReadToEnd();
                     }
+                    res.Close();
                     //发送请求 结束
 
                     logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
@@ -752,6 +803,7 @@ namespace SginService
                         StreamReader resStream = new StreamReader(res.GetResponseStream());
                         logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                         logStr += ("01.异常 远程服务返回详情：" + resStream.ReadToEnd() + "\r\n"+ "捕获到的异常：" + ex.Message + "\r\n");
+                        res.Close();
                         SaveLog(logStr);
                     }
                     else
@@ -797,7 +849,7 @@ namespace SginService
                 logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                 logStr += ("1.进入方法（无签名）test！\r\n");
                 SaveLog(logStr);
-                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create("http://10.77.197.242:9001/CSB/hsa-fsi-9102");
+                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["jx_test_url"]);
                 string timestamp = Convert.ToInt64((DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
                 httpRequest.Headers.Add("_api_timestamp", timestamp);
                 httpRequest.Headers.Add("_api_name", "hsa-fsi-9102");
@@ -863,9 +915,10 @@ namespace SginService
                     {
                         reader = "文件保存成功！";
                         //解压文件
-                        string path = AppDomain.CurrentDomain.BaseDirectory + "file";
-                        ZipDeCompress(path + "\\" + "202110225924319534772761199.txt.zip", path + "\\");
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file");
+                        ZipDeCompress(Path.Combine(path, "202110225924319534772761199.txt.zip"), path);
                     }
+                    res.Close();
                     //发送请求 结束
 
                     logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
@@ -885,6 +938,7 @@ namespace SginService
                         StreamReader resStream = new StreamReader(res.GetResponseStream());
                         logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                         logStr += ("01.异常 远程服务返回详情：" + resStream.ReadToEnd() + "\r\n");
+                        res.Close();
                         SaveLog(logStr);
                     }
                     else
@@ -930,8 +984,8 @@ namespace SginService
             try
             {
                 string fileName = filename;
-                string path = AppDomain.CurrentDomain.BaseDirectory + "file\\" + fileName;
-                if (!IsUnderFolder(AppDomain.CurrentDomain.BaseDirectory + "file\\", path))
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file", fileName);
+                if (!IsUnderFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file"), path))
                 {
                     throw new System.ArgumentException("文件名不合法：" + fileName);
                 }
@@ -939,6 +993,7 @@ namespace SginService
                 {
                     File.Delete(path);
                 }
+                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file"));
                 FileStream TagStream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 byte[] buffer = new byte[1024];
                 int totalDownloadedByte = 0;
@@ -985,7 +1040,7 @@ namespace SginService
                     string directoryName = Path.GetFileName(theEntry.Name);
                     if (directoryName != string.Empty)
                     {
-                        string entryPath = path + "\\" + theEntry.Name;
+                        string entryPath = Path.Combine(path, theEntry.Name);
                         if (!IsUnderFolder(path, entryPath))
                         {
                             throw new System.ArgumentException("压缩包内的文件路径不合法：" + theEntry.Name);
@@ -1066,9 +1121,9 @@ namespace SginService
 
             try
             {
-                string baseUrl = @AppDomain.CurrentDomain.BaseDirectory + "Logs";
+                string baseUrl = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
                 fileName = string.Format("RunLog_{0}.txt", DateTime.Now.ToString("yyyyMMddHH"));
-                filputh = Path.Combine(baseUrl + "\\", fileName);
+                filputh = Path.Combine(baseUrl, fileName);
                 if (File.Exists(filputh))
                 {
 

@@ -7,6 +7,8 @@ using System.Threading;
 
 using log4net;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace SSSEDemo
 {
     /// <summary>
@@ -255,9 +257,16 @@ namespace SSSEDemo
             // Builds the card string as identification code '|' card number, taken from the last
             // basic-info read. Run 读基本信息 first, or both parts are empty.
             string cardInfo = txtIdentNo.Text + "|" + txtSociaCardNo.Text;
-            // The return code and result are not shown, so this button gives no feedback in the
-            // log.
-            SSCardDriver.iDoDebit(Convert.ToInt32(iType.Text, 10), cardInfo, textMoneyAndTime.Text, result);
+            int retCode = SSCardDriver.iDoDebit(Convert.ToInt32(iType.Text, 10), cardInfo, textMoneyAndTime.Text, result);
+            if (0 == retCode)
+            {
+                listBoxLog.Items.Add("=====================消费交易成功=====================");
+                listBoxLog.Items.Add(result.ToString());
+            }
+            else
+            {
+                listBoxLog.Items.Add("消费交易失败" + result.ToString());
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -546,7 +555,7 @@ namespace SSSEDemo
 
         /// <summary>
         /// Opens the reader once, then repeats power-on and APDU on the same handle until stop is
-        /// signalled. idx is never changed, so only the first entry of the list is sent.
+        /// signalled. idx moves to the next entry after each successful pass, cycling through the list.
         /// </summary>
         private void runMultiTest(object readerName)
         {
@@ -643,6 +652,7 @@ namespace SSSEDemo
                 // Count is incremented only after a fully successful pass, so the logged number is
                 // the pass index.
                 Count++;
+                idx = (idx + 1) % commadList.Length;
             }
         }
 

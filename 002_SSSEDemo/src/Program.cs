@@ -36,6 +36,12 @@ namespace SSSEDemo
         }
         #endregion
 
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            new MainWindow().Show();
+        }
+
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public void InitializeComponent()
