@@ -1,4 +1,5 @@
 using Gateway;
+using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json.Linq;
 using SginService;
 using System;
@@ -68,6 +69,22 @@ namespace SginService.Tests
             try
             {
                 Assert.Equal("4001", (string)JObject.Parse(Post("http://localhost:18901/", "{\"action\":\"\"}"))["sErrCode"]);
+                HttpWebRequest invalid = (HttpWebRequest)WebRequest.Create("http://localhost:18901/");
+                invalid.Method = "POST";
+                invalid.Timeout = 5000;
+                byte[] invalidJson = Encoding.UTF8.GetBytes("{\"action\":");
+                using (Stream stream = invalid.GetRequestStream())
+                {
+                    stream.Write(invalidJson, 0, invalidJson.Length);
+                }
+                try
+                {
+                    invalid.GetResponse().Close();
+                }
+                catch (WebException ex)
+                {
+                    Assert.NotEqual(WebExceptionStatus.Timeout, ex.Status);
+                }
                 Assert.Equal("4002", (string)JObject.Parse(Post("http://localhost:18901/", "{\"action\":\"server/unknown\"}"))["sErrCode"]);
             }
             finally
@@ -86,10 +103,12 @@ namespace SginService.Tests
             byte[] content = { 0, 1, 2, 250, 255, 10, 13 };
             string local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "upload.bin");
             File.WriteAllBytes(local, content);
-            JsonDateModel upload = Request("server/handlenosign", "{\"infno\":\"9101\",\"input\":{\"fsUploadIn\":{\"filename\":\"upload.bin\",\"fixmedins_code\":\"H1\"}}}");
+            JsonDateModel upload = Request("server/handlenosign", "{\"infno\":\"9101\",\"input\":{\"fsUploadIn\":{\"filename\":\"plugin_upload.bin\",\"fixmedins_code\":\"H1\"}}}");
             upload.IsONFile = "1";
             upload.fileurl = local;
-            string number = (string)Answer(ApiMain(upload))["output"]["file_qury_no"];
+            JObject uploaded = Answer(ApiMain(upload));
+            Assert.Equal("plugin_upload.bin", (string)uploaded["output"]["filename"]);
+            string number = (string)uploaded["output"]["file_qury_no"];
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(Store, number)));
 
             JsonDateModel download = Request("server/handlenosign", "{\"infno\":\"9102\",\"input\":{\"fsDownloadIn\":{\"file_qury_no\":\"" + number + "\",\"filename\":\"upload.bin.zip\"}}}");
@@ -140,11 +159,31 @@ namespace SginService.Tests
         }
 
         [Fact]
+        public void ArchiveEntriesInSubfoldersAreUnpacked()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "unpack");
+            Directory.CreateDirectory(folder);
+            string archive = Path.Combine(folder, "nested.zip");
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(archive)))
+            {
+                zip.PutNextEntry(new ZipEntry("sub/a.txt"));
+                zip.Write(new byte[] { 65 }, 0, 1);
+            }
+            ZipDeCompress(archive, folder);
+            Assert.Equal("A", File.ReadAllText(Path.Combine(folder, "sub", "a.txt")));
+        }
+
+        [Fact]
         public void Base64ValuesAreDecodedBeforeForwarding()
         {
             string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes("系统管理员"));
             JsonDateModel request = Request("server/handlenosign", "{\"input\":{\"opter_name\":\"" + encoded + "\"}}");
             request.base64Arr = new System.Collections.Generic.List<base64Arr> { new base64Arr { base64Str = encoded } };
+            Assert.Equal("系统管理员", (string)Answer(ApiMain(request))["output"]["opter_name"]);
+
+            string body = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"input\":{\"opter_name\":\"系统管理员\"}}"));
+            request = Request("server/handlenosign", body);
+            request.base64Arr = new System.Collections.Generic.List<base64Arr> { new base64Arr { base64Str = body } };
             Assert.Equal("系统管理员", (string)Answer(ApiMain(request))["output"]["opter_name"]);
         }
 
@@ -170,6 +209,12 @@ namespace SginService.Tests
             Result notFound = ApiMain(Request("server/handlenosign", "{\"input\":{\"fsDownloadIn\":{\"file_qury_no\":\"fsi/plc/none\",\"filename\":\"none.zip\"}}}"));
             Assert.False(notFound.bResult);
             Assert.Contains("file_qury_no not found", notFound.errMsg);
+
+            JsonDateModel unreachable = Request("server/handlenosign", "{}");
+            unreachable.Url = "http://127.0.0.1:18903/";
+            Result refused = ApiMain(unreachable);
+            Assert.False(refused.bResult);
+            Assert.Contains("00.异常 详情：", refused.errMsg);
 
             string stored = Path.Combine(Store, "fsi", "plc", "escape");
             Directory.CreateDirectory(Path.GetDirectoryName(stored));

@@ -71,11 +71,12 @@ namespace SginService
                 }
                 while (isExcute)
                 {
+                    HttpListenerResponse response = null;
                     try
                     {
                         HttpListenerContext context = listener.GetContext();
                         HttpListenerRequest request = context.Request;
-                        HttpListenerResponse response = context.Response;
+                        response = context.Response;
 
                         StreamReader reader = new StreamReader(request.InputStream);
                         string json = reader.ReadToEnd();
@@ -99,6 +100,10 @@ namespace SginService
                     catch (Exception ex)
                     {
                         SaveLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") +",处理消息异常！"+ ex.Message);
+                        if (response != null)
+                        {
+                            response.Abort();
+                        }
                     }
                 }
             }
@@ -291,7 +296,8 @@ namespace SginService
                         int bindex = JsonConvert.SerializeObject(jsonDateModel).IndexOf(item.base64Str);
                         if (bindex >= 0)
                         {
-                            jsonDateModel = JsonToObject<JsonDateModel>(JsonConvert.SerializeObject(jsonDateModel).Replace(item.base64Str, orgStr));
+                            string jsonStr = JsonConvert.ToString(orgStr);
+                            jsonDateModel = JsonToObject<JsonDateModel>(JsonConvert.SerializeObject(jsonDateModel).Replace(item.base64Str, jsonStr.Substring(1, jsonStr.Length - 2)));
                         }
                         else
                         {
@@ -395,6 +401,7 @@ namespace SginService
                     SaveLog(logStr);
 
                     requestWriter.Flush();
+                    requestWriter.Close();
 
                     logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                     logStr += ("7.开始获取返回数据！\r\n");
@@ -551,7 +558,7 @@ namespace SginService
                     var dataModel = JsonToObject<dataInfo>(jsonDateModel.Body);
                     dataModel.input.fsUploadIn.in_ = GetFileByte(jsonDateModel.fileurl);
                     dataModel.input = JsonToObject<inputdata>(JsonConvert.SerializeObject(dataModel.input));
-                    jsonDateModel.Body = JsonConvert.SerializeObject(dataModel).Replace("in_", "in");
+                    jsonDateModel.Body = JsonConvert.SerializeObject(dataModel).Replace("\"in_\":", "\"in\":");
                 }
                 logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                 logStr += ("1.9 完整的json为：" + HideSecret(JsonConvert.SerializeObject(jsonDateModel)) + "\r\n"); 
@@ -585,6 +592,7 @@ namespace SginService
                     {
                         writer = null;
                         Console.Write("连接服务器失败!");
+                        throw;
                     }
 
 
@@ -712,7 +720,7 @@ namespace SginService
                     var dataModel = JsonToObject<dataInfo>(jsonDateModel.Body);
                     dataModel.input.fsUploadIn.in_ = GetFileByte(jsonDateModel.fileurl);
                     dataModel.input = JsonToObject<inputdata>(JsonConvert.SerializeObject(dataModel.input));
-                    jsonDateModel.Body = JsonConvert.SerializeObject(dataModel).Replace("in_", "in");
+                    jsonDateModel.Body = JsonConvert.SerializeObject(dataModel).Replace("\"in_\":", "\"in\":");
                 }
                 logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                 logStr += ("1.9 完整的json为：" + HideSecret(JsonConvert.SerializeObject(jsonDateModel)) + "\r\n");
@@ -746,6 +754,7 @@ namespace SginService
                     {
                         writer = null;
                         Console.Write("连接服务器失败!");
+                        throw;
                     }
 
 
@@ -891,6 +900,7 @@ namespace SginService
                     {
                         writer = null;
                         Console.Write("连接服务器失败!");
+                        throw;
                     }
 
 
@@ -981,6 +991,7 @@ namespace SginService
         public static bool DownloadFile(System.IO.Stream responseStream, string filename)
         {
 
+            FileStream TagStream = null;
             try
             {
                 string fileName = filename;
@@ -994,7 +1005,7 @@ namespace SginService
                     File.Delete(path);
                 }
                 Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file"));
-                FileStream TagStream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                TagStream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 byte[] buffer = new byte[1024];
                 int totalDownloadedByte = 0;
                 int length = responseStream.Read(buffer, 0, buffer.Length);
@@ -1009,6 +1020,10 @@ namespace SginService
             }
             catch (Exception ex)
             {
+                if (TagStream != null)
+                {
+                    TagStream.Close();
+                }
                 string logStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ms") + "\r\n";
                 logStr += ("012.异常 详情：" + ex.Message + "\r\n");
                 SaveLog(logStr);
@@ -1045,6 +1060,7 @@ namespace SginService
                         {
                             throw new System.ArgumentException("压缩包内的文件路径不合法：" + theEntry.Name);
                         }
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
                         using (FileStream streamWriter = File.Create(entryPath))
                         {
                             int size = 2048;
