@@ -181,12 +181,12 @@ namespace SSSEDemo
             StringBuilder result = new StringBuilder(BUFFER_LENGTH);
             int retCode = 0;
             DateTime startTime = DateTime.Now;
-            string startText = startTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string startText = startTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             // iType must parse as a base-10 integer, or Convert throws before the driver is
             // called.
             retCode = SSCardDriver.iReadCardBas(Convert.ToInt32(iType.Text, 10), result);
             DateTime endTime = DateTime.Now;
-            string endText = endTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string endText = endTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan elapsed = endTime - startTime;
             if (0 == retCode)
             {
@@ -576,9 +576,9 @@ namespace SSSEDemo
 
             if (deviceHandle <= 0)
             {
-                log = String.Format("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count,commadList[idx], deviceHandle, getErrMsg(retCode));
+                log = String.Format("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count,commadList[idx], deviceHandle, getErrMsg(deviceHandle));
                 this.Dispatcher.BeginInvoke(updateLog, log);
-                MainWindow.log.DebugFormat("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
+                MainWindow.log.DebugFormat("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(deviceHandle));
                 return;
             }
 
@@ -598,8 +598,14 @@ namespace SSSEDemo
 
                     MainWindow.log.DebugFormat("{0}-{1:d}-{2} 卡上电失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
                     this.Dispatcher.BeginInvoke(updateLog, log);
-                    // A failure skips the stop check and the sleep below and retries at once.
-                    continue;
+                    // A failure waits up to 50 ms for the stop event and retries; on stop the
+                    // handle is closed.
+                    if (!manualEvent.WaitOne(50))
+                    {
+                        continue;
+                    }
+                    SSSE32.ICC_Reader_Close(deviceHandle);
+                    return;
                 }
 
                 log = String.Format("{0}-{1:d}-{2} 卡上电成功，复位信息{3}", device, Count, commadList[idx], App.BinToHexString(response, retCode));
@@ -619,20 +625,24 @@ namespace SSSEDemo
                     log = String.Format("{0}-{1:d}-{2} APDU失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
                     MainWindow.log.DebugFormat("{0}-{1:d}-{2} APDU失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
                     this.Dispatcher.BeginInvoke(updateLog, log);
-                    continue;
+                    if (!manualEvent.WaitOne(50))
+                    {
+                        continue;
+                    }
+                    SSSE32.ICC_Reader_Close(deviceHandle);
+                    return;
                 }
 
                 log = String.Format("{0}-{1:d}-{2} APDU成功，结果:{3}", device, Count, commadList[idx],App.BinToHexString(response, retCode));
                 MainWindow.log.DebugFormat("{0}-{1:d}-{2} APDU成功，结果:{3}", device, Count, commadList[idx], App.BinToHexString(response, retCode));
                 this.Dispatcher.BeginInvoke(updateLog, log);
 
-                // Polls the stop event for 10 ms after each successful APDU. The handle is only
-                // closed on this path.
+                // Polls the stop event for 10 ms after each successful APDU.
                 if (manualEvent.WaitOne(10))
                 {
                     //断开连接
                     retCode = SSSE32.ICC_Reader_Close(deviceHandle);
-                    if (deviceHandle <= 0)
+                    if (retCode != 0)
                     {
                         log = String.Format("{0}-{1:d}-{2} 关闭设备失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
                         MainWindow.log.DebugFormat("{0}-{1:d}-{2} 关闭设备失败，错误码{3:d}--{4}", device, Count, commadList[idx], deviceHandle, getErrMsg(retCode));
@@ -684,10 +694,12 @@ namespace SSSEDemo
 
                     if (deviceHandle <= 0)
                     {
-                        log = String.Format("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count,commadList[i], deviceHandle, getErrMsg(retCode));
+                        log = String.Format("{0}-{1:d}-{2} 打开设备失败，错误码{3:d}--{4}", device, Count,commadList[i], deviceHandle, getErrMsg(deviceHandle));
                         this.Dispatcher.BeginInvoke(updateLog, log);
-                        // On these error paths the handle is not closed before the next entry, and
-                        // the stop check is skipped.
+                        // On the error paths an open handle is closed, and the stop event is
+                        // waited for up to 50 ms before the next entry.
+                        if (manualEvent.WaitOne(50))
+                            return;
                         continue;
                     }
 
@@ -700,6 +712,9 @@ namespace SSSEDemo
                     {
                         log = String.Format("{0}-{1:d}-{2} 卡上电失败，错误码{3:d}--{4}", device, Count, commadList[i], deviceHandle, getErrMsg(retCode));
                         this.Dispatcher.BeginInvoke(updateLog, log);
+                        SSSE32.ICC_Reader_Close(deviceHandle);
+                        if (manualEvent.WaitOne(50))
+                            return;
                         continue;
                     }
 
@@ -718,6 +733,9 @@ namespace SSSEDemo
                     {
                         log = String.Format("{0}-{1:d}-{2} APDU失败，错误码{3:d}--{4}", device, Count, commadList[i], deviceHandle, getErrMsg(retCode));
                         this.Dispatcher.BeginInvoke(updateLog, log);
+                        SSSE32.ICC_Reader_Close(deviceHandle);
+                        if (manualEvent.WaitOne(50))
+                            return;
                         continue;
                     }
 
@@ -726,16 +744,18 @@ namespace SSSEDemo
 
                     //断开连接
                     retCode = SSSE32.ICC_Reader_Close(deviceHandle);
-                    if (deviceHandle <= 0)
+                    if (retCode != 0)
                     {
                         log = String.Format("{0}-{1:d}-{2} 关闭设备失败，错误码{3:d}--{4}", device, Count, commadList[i], deviceHandle, getErrMsg(retCode));
                         this.Dispatcher.BeginInvoke(updateLog, log);
+                        if (manualEvent.WaitOne(50))
+                            return;
                         continue;
                     }
                     log = String.Format("{0}-{1:d}-{2} 关闭设备成功，句柄{3:d}", device, Count, commadList[i], deviceHandle);
                     this.Dispatcher.BeginInvoke(updateLog, log);
 
-                    // Stop is only checked after a successful close, once per command.
+                    // Stop is checked once per command.
                     if (manualEvent.WaitOne(10))
                         return;
                     Thread.Sleep(50);

@@ -317,10 +317,10 @@ namespace SSSEDemo
             // card read and excludes the splitting and UI updates. For example, a start of
             // 10:00:00.100 and an end of 10:00:01.350 log 1250 ms.
             DateTime oldTime = DateTime.Now;
-            string oldTimeStr = oldTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string oldTimeStr = oldTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             iRet = iReadCardBas(Convert.ToInt32(iType.Text, 10), pOutInfo);
             DateTime nowTime = DateTime.Now;
-            string nowTimeStr = nowTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string nowTimeStr = nowTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan span = nowTime - oldTime;
             if (0 == iRet)
             {
@@ -464,7 +464,7 @@ namespace SSSEDemo
             }
             else
             {
-                listBoxLog.Items.Add("读身份证失败 " + strMsg);
+                listBoxLog.Items.Add("读身份证失败 " + strResult);
             }
         }
 
@@ -525,10 +525,10 @@ namespace SSSEDemo
             StringBuilder pOutInfo = new StringBuilder(BUFFER_LENGTH);
             int iRet = 0;
             DateTime oldTime = DateTime.Now;
-            string oldTimeStr = oldTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string oldTimeStr = oldTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             iRet = iReadCardRemainMoney(Convert.ToInt32(iType.Text, 10), pOutInfo);
             DateTime nowTime = DateTime.Now;
-            string nowTimeStr = nowTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string nowTimeStr = nowTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan span = nowTime - oldTime;
             if (0 == iRet)
             {
@@ -586,11 +586,11 @@ namespace SSSEDemo
             StringBuilder pOutInfo = new StringBuilder(BUFFER_LENGTH);
             int iRet = 0;
             DateTime oldTime = DateTime.Now;
-            string oldTimeStr = oldTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string oldTimeStr = oldTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             // Takes no iType, so the type box does not affect this call.
             iRet = iReadBalance(pOutInfo);
             DateTime nowTime = DateTime.Now;
-            string nowTimeStr = nowTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string nowTimeStr = nowTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan span = nowTime - oldTime;
             if (0 == iRet)
             {
@@ -632,12 +632,12 @@ namespace SSSEDemo
             StringBuilder pOutInfo = new StringBuilder(BUFFER_LENGTH);
             int iRet = 0;
             DateTime oldTime = DateTime.Now;
-            string oldTimeStr = oldTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string oldTimeStr = oldTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             // Step1 output is only logged, not split into the panel fields, and the panel is not
             // cleared first. The header lists the nine fields in reply order.
             iRet = iReadCardBas_HSM_Step1(Convert.ToInt32(iType.Text, 10), pOutInfo);
             DateTime nowTime = DateTime.Now;
-            string nowTimeStr = nowTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string nowTimeStr = nowTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan span = nowTime - oldTime;
             if (0 == iRet)
             {
@@ -670,12 +670,12 @@ namespace SSSEDemo
             StringBuilder pOutInfo = new StringBuilder(BUFFER_LENGTH);
             int iRet = 0;
             DateTime oldTime = DateTime.Now;
-            string oldTimeStr = oldTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string oldTimeStr = oldTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             // This reply has a different field layout (see the header below), so it is logged raw
             // rather than written into the panel. Even so, the panel is cleared first.
             iRet = iReadCardUnclassifiedBas(Convert.ToInt32(iType.Text, 10), pOutInfo);
             DateTime nowTime = DateTime.Now;
-            string nowTimeStr = nowTime.ToString("yyyy-MM-dd hh:mm:ss.fff");
+            string nowTimeStr = nowTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             TimeSpan span = nowTime - oldTime;
             if (0 == iRet)
             {
